@@ -37,7 +37,7 @@ namespace Shared.Data
 
         public override void SetValue(IDbDataParameter parameter, DateTime? value)
         {
-            var val = value.Value;
+            parameter.Value = value.Value;
         }
 
         /// <summary>

@@ -180,7 +180,7 @@ namespace Shared.Data
             }
 
             // obj is never read. Only whether it is null changes the tail, and non-null leaves out
-            // VALUES and the semicolon.
+            // the semicolon.
             if (obj == null)
             {
                 IsFirstColumn = true;
@@ -200,7 +200,7 @@ namespace Shared.Data
             else
             {
                 IsFirstColumn = true;
-                sb.Append(" (");
+                sb.Append(" VALUES (");
                 foreach (var plam in schema.Columns)
                 {
                     if (plam?.Column != null && plam.Column.IsPrimaryKey == false)
@@ -215,8 +215,7 @@ namespace Shared.Data
         }
 
         /// <summary>
-        /// With IsBracketOnly, parameters are named after the column, otherwise after the property
-        /// and only when obj is non-null.
+        /// With IsBracketOnly, parameters are named after the column, otherwise after the property.
         /// </summary>
         public static string BuildUpdateQuery(Type type, bool IsBracketOnly, bool IsAttachPrimaryCondition, object obj = null)
         {
@@ -252,10 +251,7 @@ namespace Shared.Data
                         }
                         else
                         {
-                            if (obj != null)
-                            {
-                                sb.Append(string.Format("{0} = @{1}", plam.Column.Name, plam.Property.Name));
-                            }
+                            sb.Append(string.Format("{0} = @{1}", plam.Column.Name, plam.Property.Name));
                         }
                     }
                 }
