@@ -48,7 +48,6 @@ namespace Shared.Data.Tests
             var sql = Open();
             Assert.True(sql.IsTableExist(typeof(Note)));
             Assert.Equal(new[] { "Note_title" }, sql.Query<string>("SELECT name FROM sqlite_master WHERE type = 'index'"));
-            sql.Execute("CREATE TABLE Other (Id INTEGER)");
             sql.RebuildIndex();
             sql.CompactDatabase();
             sql.DropTable(typeof(Note));
