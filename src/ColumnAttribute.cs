@@ -72,11 +72,11 @@ namespace Shared.Data
             }
             else if (dbType == DbType.SQL)
             {
-                if (DataType == typeof(System.Int32) || DataType == typeof(System.Int64) || DataType == typeof(System.Int32) || DataType == typeof(System.Int64))
+                if (DataType == typeof(System.Int32))
                 {
                     return "int";
                 }
-                else if (DataType == typeof(System.UInt64) || DataType == typeof(System.UInt32) || DataType == typeof(System.UInt64))
+                else if (DataType == typeof(System.UInt64) || DataType == typeof(System.UInt32) || DataType == typeof(System.Int64))
                 {
                     return "bigint";
                 }
@@ -99,16 +99,16 @@ namespace Shared.Data
                 else if (DataType == typeof(System.String) || DataType == typeof(string))
                 {
                     // Length 0 means unset and falls through to null, -1 means max, and any other
-                    // value is the size. For example, Length 50 gives nvarchar[50].
+                    // value is the size. For example, Length 50 gives nvarchar(50).
                     if (Length != 0)
                     {
                         if (Length == -1)
                         {
-                            return "nvarchar[max]";
+                            return "nvarchar(max)";
                         }
                         else
                         {
-                            return $"nvarchar[{Length}]";
+                            return $"nvarchar({Length})";
                         }
                     }
                 }
@@ -118,11 +118,11 @@ namespace Shared.Data
                     {
                         if (Length == -1)
                         {
-                            return "nvarchar[max]";
+                            return "nvarchar(max)";
                         }
                         else
                         {
-                            return $"nvarchar[{Length}]";
+                            return $"nvarchar({Length})";
                         }
                     }
                 }
@@ -132,11 +132,11 @@ namespace Shared.Data
                     {
                         if (Length == -1)
                         {
-                            return "varbinary[max]";
+                            return "varbinary(max)";
                         }
                         else
                         {
-                            return $"varbinary[{Length}]";
+                            return $"varbinary({Length})";
                         }
                     }
                 }

@@ -39,9 +39,9 @@ namespace Shared.Data
             }
             foreach (var pro in properties.Where(f => f.MemberType == MemberTypes.Property))
             {
-                var ca = Attribute.GetCustomAttribute(type.GetProperty(pro.Name), typeof(ColumnAttribute)) as ColumnAttribute;
-                var da = Attribute.GetCustomAttribute(type.GetProperty(pro.Name), typeof(DescriptionAttribute)) as DescriptionAttribute;
-                var ia = Attribute.GetCustomAttribute(type.GetProperty(pro.Name), typeof(IndexAttribute)) as IndexAttribute;
+                var ca = Attribute.GetCustomAttribute(pro, typeof(ColumnAttribute)) as ColumnAttribute;
+                var da = Attribute.GetCustomAttribute(pro, typeof(DescriptionAttribute)) as DescriptionAttribute;
+                var ia = Attribute.GetCustomAttribute(pro, typeof(IndexAttribute)) as IndexAttribute;
                 // Properties with only Index or Description get a null Column, which the builders
                 // test for before using it.
                 if (ca != null || da != null || ia != null)
@@ -51,7 +51,7 @@ namespace Shared.Data
                         Column = ca,
                         Index = ia,
                         Description = da,
-                        Property = type.GetProperty(pro.Name)
+                        Property = (PropertyInfo)pro
                     });
                 }
             }
@@ -93,15 +93,16 @@ namespace Shared.Data
                 {
                     if (IsFirstColumn == false) { sb.Append(","); } else { IsFirstColumn = false; }
                     // The key column gets no NULL or NOT NULL clause. For an Int32 key under
-                    // SQLite the text reads "Id INTEGER PRIMARY KEY AUTOINCREMENT".
+                    // SQLite the text reads "Id INTEGER PRIMARY KEY AUTOINCREMENT", under SQL
+                    // Server "Id int PRIMARY KEY IDENTITY".
                     if (plam.Column.IsPrimaryKey == true)
                     {
                         sb.Append(plam.Column.Name + " " + plam.Column.Schema(db) + " PRIMARY KEY");
                         if (plam.Column.DataType == typeof(Int32))
                         {
                             // SQLite accepts AUTOINCREMENT only on an INTEGER PRIMARY KEY, which
-                            // is what Int32 maps to there.
-                            sb.Append(" AUTOINCREMENT");
+                            // is what Int32 maps to there. SQL Server spells it IDENTITY.
+                            sb.Append(db == DbType.SQL ? " IDENTITY" : " AUTOINCREMENT");
                         }
                     }
                     else
@@ -145,7 +146,7 @@ namespace Shared.Data
             TableSchema schema = GetSchema(type);
             foreach (var plam in schema.Columns)
             {
-                if (plam?.Index != null)
+                if (plam?.Index != null && plam.Column != null)
                 {
                     sb.Append("CREATE INDEX " + schema.Table.Name + "_" + plam.Index.Name + " ON " + schema.Table.Name + "(" + plam.Column.Name + ");");
                 }

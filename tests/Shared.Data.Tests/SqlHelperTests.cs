@@ -20,6 +20,22 @@ namespace Shared.Data.Tests
         public string NotMapped { get; set; }
     }
 
+    [Table(Name = "Tag")]
+    public class Tag
+    {
+        [Column(Name = "Id", IsPrimaryKey = true, DataType = typeof(int))]
+        public int Id { get; set; }
+
+        [Column(Name = "Text", DataType = typeof(string), Length = 20)]
+        protected string Text { get; set; }
+
+        [Column(Name = "Uses", DataType = typeof(long))]
+        public long Uses { get; set; }
+
+        [Index("loose")]
+        public string Loose { get; set; }
+    }
+
     public class SqlHelperTests
     {
         static readonly Type P = typeof(Person);
@@ -43,8 +59,8 @@ namespace Shared.Data.Tests
         [InlineData(DbType.SQLite, typeof(byte[]), 0, "BLOB")]
         [InlineData(DbType.SQLite, typeof(object), 0, null)]
         [InlineData(DbType.SQL, typeof(string), 0, null)]
-        [InlineData(DbType.SQL, typeof(string), -1, "nvarchar[max]")]
-        [InlineData(DbType.SQL, typeof(byte[]), 16, "varbinary[16]")]
+        [InlineData(DbType.SQL, typeof(string), -1, "nvarchar(max)")]
+        [InlineData(DbType.SQL, typeof(byte[]), 16, "varbinary(16)")]
         [InlineData(DbType.SQL, typeof(DateTimeOffset), 0, "datetimeoffset")]
         [InlineData(DbType.MySQL, typeof(int), 0, null)]
         public void ColumnSchemaPerDialect(DbType db, Type type, int length, string expected)
@@ -59,6 +75,9 @@ namespace Shared.Data.Tests
                 SqlHelper.BuildCreateTableQuery(P, DbType.SQLite));
             Assert.Equal("DROP TABLE Person ", SqlHelper.BuildDropTableQuery(P));
             Assert.Equal("CREATE INDEX Person_name ON Person(FullName);", SqlHelper.BuildCreateIndexQuery(P));
+            Assert.Equal("CREATE TABLE Tag (Id int PRIMARY KEY IDENTITY,Text nvarchar(20)  NOT NULL,Uses bigint  NOT NULL)",
+                SqlHelper.BuildCreateTableQuery(typeof(Tag), DbType.SQL));
+            Assert.Equal("", SqlHelper.BuildCreateIndexQuery(typeof(Tag)));
         }
 
         [Fact]
