@@ -69,12 +69,12 @@ namespace Shared.Data
         {
             ColumnSchema primary;
             if (primaries.TryGetValue(type.FullName, out primary)) { return primary; }
-            foreach (var plam in GetSchema(type).Columns)
+            foreach (var columnSchema in GetSchema(type).Columns)
             {
-                if (plam?.Column != null && plam.Column.IsPrimaryKey == true)
+                if (columnSchema?.Column != null && columnSchema.Column.IsPrimaryKey == true)
                 {
-                    primaries.Add(type.FullName, plam);
-                    return plam;
+                    primaries.Add(type.FullName, columnSchema);
+                    return columnSchema;
                 }
             }
             return null;
@@ -87,18 +87,18 @@ namespace Shared.Data
             bool IsFirstColumn = true;
             // Requires a TableAttribute on the type. Its Name is used as the table name.
             sb.Append("CREATE TABLE " + schema.Table.Name + " (");
-            foreach (var plam in schema.Columns)
+            foreach (var columnSchema in schema.Columns)
             {
-                if (plam?.Column != null)
+                if (columnSchema?.Column != null)
                 {
                     if (IsFirstColumn == false) { sb.Append(","); } else { IsFirstColumn = false; }
                     // The key column gets no NULL or NOT NULL clause. For an Int32 key under
                     // SQLite the text reads "Id INTEGER PRIMARY KEY AUTOINCREMENT", under SQL
                     // Server "Id int PRIMARY KEY IDENTITY".
-                    if (plam.Column.IsPrimaryKey == true)
+                    if (columnSchema.Column.IsPrimaryKey == true)
                     {
-                        sb.Append(plam.Column.Name + " " + plam.Column.Schema(db) + " PRIMARY KEY");
-                        if (plam.Column.DataType == typeof(Int32))
+                        sb.Append(columnSchema.Column.Name + " " + columnSchema.Column.Schema(db) + " PRIMARY KEY");
+                        if (columnSchema.Column.DataType == typeof(Int32))
                         {
                             // SQLite accepts AUTOINCREMENT only on an INTEGER PRIMARY KEY, which
                             // is what Int32 maps to there. SQL Server spells it IDENTITY.
@@ -107,12 +107,12 @@ namespace Shared.Data
                     }
                     else
                     {
-                        sb.Append(plam.Column.Name + " " + plam.Column.Schema(db) + " ");
+                        sb.Append(columnSchema.Column.Name + " " + columnSchema.Column.Schema(db) + " ");
                     }
 
-                    if(plam.Column.IsPrimaryKey == false)
+                    if(columnSchema.Column.IsPrimaryKey == false)
                     {
-                        if (plam.Column.CanBeNull)
+                        if (columnSchema.Column.CanBeNull)
                         {
                             sb.Append(" NULL");
                         }
@@ -144,11 +144,11 @@ namespace Shared.Data
         {
             StringBuilder sb = new StringBuilder();
             TableSchema schema = GetSchema(type);
-            foreach (var plam in schema.Columns)
+            foreach (var columnSchema in schema.Columns)
             {
-                if (plam?.Index != null && plam.Column != null)
+                if (columnSchema?.Index != null && columnSchema.Column != null)
                 {
-                    sb.Append("CREATE INDEX " + schema.Table.Name + "_" + plam.Index.Name + " ON " + schema.Table.Name + "(" + plam.Column.Name + ");");
+                    sb.Append("CREATE INDEX " + schema.Table.Name + "_" + columnSchema.Index.Name + " ON " + schema.Table.Name + "(" + columnSchema.Column.Name + ");");
                 }
             }
             return sb.ToString();
@@ -169,12 +169,12 @@ namespace Shared.Data
             {
                 IsFirstColumn = true;                
                 sb.Append("(");
-                foreach (var plam in schema.Columns)
+                foreach (var columnSchema in schema.Columns)
                 {
-                    if (plam?.Column != null && plam.Column.IsPrimaryKey == false)
+                    if (columnSchema?.Column != null && columnSchema.Column.IsPrimaryKey == false)
                     {
                         if (IsFirstColumn == false) { sb.Append(","); } else { IsFirstColumn = false; }
-                        sb.Append(plam.Column.Name ?? "");
+                        sb.Append(columnSchema.Column.Name ?? "");
                     }
                 }
                 sb.Append(")");
@@ -186,14 +186,14 @@ namespace Shared.Data
             {
                 IsFirstColumn = true;
                 sb.Append(" VALUES (");
-                foreach (var plam in schema.Columns)
+                foreach (var columnSchema in schema.Columns)
                 {
-                    if (plam?.Column != null && plam.Column.IsPrimaryKey == false)
+                    if (columnSchema?.Column != null && columnSchema.Column.IsPrimaryKey == false)
                     {
                         if (IsFirstColumn == false) { sb.Append(","); } else { IsFirstColumn = false; }
                         // Parameters are named after the property while the column list uses
                         // column names, so Dapper binds them by property.
-                        sb.Append("@" + plam.Property.Name);
+                        sb.Append("@" + columnSchema.Property.Name);
                     }
                 }
                 sb.Append(");");
@@ -202,12 +202,12 @@ namespace Shared.Data
             {
                 IsFirstColumn = true;
                 sb.Append(" VALUES (");
-                foreach (var plam in schema.Columns)
+                foreach (var columnSchema in schema.Columns)
                 {
-                    if (plam?.Column != null && plam.Column.IsPrimaryKey == false)
+                    if (columnSchema?.Column != null && columnSchema.Column.IsPrimaryKey == false)
                     {
                         if (IsFirstColumn == false) { sb.Append(","); } else { IsFirstColumn = false; }
-                        sb.Append("@" + plam.Property.Name);
+                        sb.Append("@" + columnSchema.Property.Name);
                     }
                 }
                 sb.Append(")");
@@ -225,34 +225,34 @@ namespace Shared.Data
             ColumnSchema primaryKeyColumn = null;
             bool IsFirstColumn = true;
             sb.Append("UPDATE " + schema.Table.Name + " SET ");
-            foreach (var plam in schema.Columns)
+            foreach (var columnSchema in schema.Columns)
             {
-                if (plam?.Column != null && plam.Column.IsPrimaryKey == true)
+                if (columnSchema?.Column != null && columnSchema.Column.IsPrimaryKey == true)
                 {
-                    primaryKeyColumn = plam;
+                    primaryKeyColumn = columnSchema;
                     break;
                 }
             }
-            foreach (var plam in schema.Columns)
+            foreach (var columnSchema in schema.Columns)
             {
-                if (plam?.Column != null)
+                if (columnSchema?.Column != null)
                 {
-                    if (plam.Column.IsPrimaryKey == true)
+                    if (columnSchema.Column.IsPrimaryKey == true)
                     {
-                        primaryKeyColumn = plam;
+                        primaryKeyColumn = columnSchema;
                     }
                     else
                     {
-                        var type2 = plam.Column.DataType;
+                        var type2 = columnSchema.Column.DataType;
                         if (IsFirstColumn == false) { sb.Append(","); } else { IsFirstColumn = false; }
 
                         if (IsBracketOnly == true)
                         {
-                            sb.Append(plam.Column.Name + " = @" + plam.Column.Name + " ");
+                            sb.Append(columnSchema.Column.Name + " = @" + columnSchema.Column.Name + " ");
                         }
                         else
                         {
-                            sb.Append(string.Format("{0} = @{1}", plam.Column.Name, plam.Property.Name));
+                            sb.Append(string.Format("{0} = @{1}", columnSchema.Column.Name, columnSchema.Property.Name));
                         }
                     }
                 }
@@ -285,15 +285,15 @@ namespace Shared.Data
             sb.Append("SELECT ");
             if (IsBracket == true)
             {
-                foreach (var plam in schema.Columns)
+                foreach (var columnSchema in schema.Columns)
                 {
-                    if (plam?.Column != null)
+                    if (columnSchema?.Column != null)
                     {
                         if (IsFirstColumn == false) { sb.Append(","); } else { IsFirstColumn = false; }
-                        sb.Append(plam.Column.Name ?? "");
-                        if (plam.Column.IsPrimaryKey == true)
+                        sb.Append(columnSchema.Column.Name ?? "");
+                        if (columnSchema.Column.IsPrimaryKey == true)
                         {
-                            primaryKeyColumn = plam;
+                            primaryKeyColumn = columnSchema;
                         }
                     }
                 }
@@ -302,11 +302,11 @@ namespace Shared.Data
             {
                 // The key is still located here so a WHERE clause can be built when columns are
                 // not listed.
-                foreach (var plam in schema.Columns)
+                foreach (var columnSchema in schema.Columns)
                 {
-                    if (plam?.Column != null && plam.Column.IsPrimaryKey == true)
+                    if (columnSchema?.Column != null && columnSchema.Column.IsPrimaryKey == true)
                     {
-                        primaryKeyColumn = plam;
+                        primaryKeyColumn = columnSchema;
                         break;
                     }
                 }
@@ -334,13 +334,13 @@ namespace Shared.Data
         {
             TableSchema schema = GetSchema(type);
             ColumnSchema primaryKeyColumn = null;
-            foreach (var plam in schema.Columns)
+            foreach (var columnSchema in schema.Columns)
             {
-                if (plam?.Column != null)
+                if (columnSchema?.Column != null)
                 {
-                    if (plam.Column.IsPrimaryKey == true)
+                    if (columnSchema.Column.IsPrimaryKey == true)
                     {
-                        primaryKeyColumn = plam;
+                        primaryKeyColumn = columnSchema;
                     }
                 }
             }
@@ -361,11 +361,11 @@ namespace Shared.Data
         {
             TableSchema schema = GetSchema(type);
             ColumnSchema primaryKeyColumn = null;
-            foreach (var plam in schema.Columns)
+            foreach (var columnSchema in schema.Columns)
             {
-                if (plam?.Column != null && plam.Column.IsPrimaryKey == true)
+                if (columnSchema?.Column != null && columnSchema.Column.IsPrimaryKey == true)
                 {
-                    primaryKeyColumn = plam;
+                    primaryKeyColumn = columnSchema;
                 }
             }
             if (IsAttachPrimaryCondition)
@@ -392,11 +392,11 @@ namespace Shared.Data
             StringBuilder sb = new StringBuilder();
             TableSchema schema = GetSchema(type);
             ColumnSchema primaryKeyColumn = null;
-            foreach (var plam in schema.Columns)
+            foreach (var columnSchema in schema.Columns)
             {
-                if (plam?.Column != null && plam.Column.IsPrimaryKey == true)
+                if (columnSchema?.Column != null && columnSchema.Column.IsPrimaryKey == true)
                 {
-                    primaryKeyColumn = plam;
+                    primaryKeyColumn = columnSchema;
                 }
             }
             sb.Append("DELETE FROM " + schema.Table.Name);
