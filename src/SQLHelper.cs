@@ -243,7 +243,6 @@ namespace Shared.Data
                     }
                     else
                     {
-                        var type2 = columnSchema.Column.DataType;
                         if (IsFirstColumn == false) { sb.Append(","); } else { IsFirstColumn = false; }
 
                         if (IsBracketOnly == true)
