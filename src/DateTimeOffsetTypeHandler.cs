@@ -64,13 +64,13 @@ namespace Shared.Data
                 dateTimeValue = DateTime.Parse((string)value);
                 return true;
             }
-            else if (long.TryParse(value?.ToString() ?? string.Empty, out long ticks))
+            else if (long.TryParse(value?.ToString() ?? string.Empty, out long seconds))
             {
                 //number of seconds since unix origin
-                dateTimeValue = unixOrigin.AddSeconds(ticks);
+                dateTimeValue = unixOrigin.AddSeconds(seconds);
                 return true;
             }
-            else if (float.TryParse(value?.ToString() ?? string.Empty, out float dialnumber))
+            else if (float.TryParse(value?.ToString() ?? string.Empty, out float _))
             {
                 throw new InvalidOperationException("Unsupported Sqlite datetime type, REAL.");
             }

@@ -58,22 +58,22 @@ namespace Shared.Data
                 try
                 {
                     //textdate, parse it.
-                    string B1, B2;
+                    string datePart, fractionPart;
                     // Text is split at its first dot. The part before is parsed as a date, and the
                     // rest, dot included, is added as seconds, so "12:00:00.25" adds 0.25 seconds.
                     if ((value as string).Contains('.'))
                     {
-                        B1 = (value as string).Substring(0, (value as string).IndexOf('.'));
-                        B2 = (value as string).Substring((value as string).IndexOf('.'));
+                        datePart = (value as string).Substring(0, (value as string).IndexOf('.'));
+                        fractionPart = (value as string).Substring((value as string).IndexOf('.'));
                     }
                     else
                     {
-                        B1 = value as string;
+                        datePart = value as string;
                         // "0" makes AddSeconds add nothing when there is no fraction.
-                        B2 = "0";
+                        fractionPart = "0";
                     }
-                    dateTimeValue = DateTime.Parse(B1);
-                    dateTimeValue = dateTimeValue.AddSeconds(Double.Parse(B2));
+                    dateTimeValue = DateTime.Parse(datePart);
+                    dateTimeValue = dateTimeValue.AddSeconds(Double.Parse(fractionPart));
                     return true;
                 }
                 catch
@@ -83,13 +83,13 @@ namespace Shared.Data
                     return false;
                 }
             }
-            else if (long.TryParse(value?.ToString() ?? string.Empty, out long ticks))
+            else if (long.TryParse(value?.ToString() ?? string.Empty, out long seconds))
             {
                 //number of seconds since unix origin
-                dateTimeValue = unixOrigin.AddSeconds(ticks);
+                dateTimeValue = unixOrigin.AddSeconds(seconds);
                 return true;
             }
-            else if (float.TryParse(value?.ToString() ?? string.Empty, out float dialnumber))
+            else if (float.TryParse(value?.ToString() ?? string.Empty, out float _))
             {
                 throw new InvalidOperationException("Unsupported Sqlite datetime type, REAL.");
             }
